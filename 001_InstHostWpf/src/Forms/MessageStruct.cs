@@ -1,0 +1,12 @@
+namespace InstHostWpf.Forms {
+    public struct MessageStruct {
+        public string Message {
+            get;
+            set;
+        }
+        public string ExternalLink {
+            get;
+            set;
+        }
+    }
+}

@@ -1,0 +1,129 @@
+using System.Collections.Generic;
+
+using System.Linq;
+
+using Microsoft.Extensions.Options;
+
+
+
+internal sealed class EventBuilder
+
+{
+
+    private readonly CyneRex.OpenMetrics.Amplitude.IAmplitudeStaticInfo staticInfo;
+
+
+
+    private readonly string apiKey;
+
+
+
+    private readonly long sessionId;
+
+
+
+    public EventBuilder(CyneRex.OpenMetrics.Amplitude.IAmplitudeStaticInfo staticInfo, IOptions<SyncOptions> options)
+
+    {
+
+        this.staticInfo = staticInfo;
+
+        apiKey = options.Value.hl();
+
+        System.DateTimeOffset now = System.DateTimeOffset.UtcNow;
+
+        sessionId = now.ToUnixTimeMilliseconds();
+
+    }
+
+
+
+    public EventBatch BuildBatch(IEnumerable<IEventPayload> events)
+
+    {
+
+        List<AnalyticsEvent> events2 = events.Select((IEventPayload e) => CreateEvent(e)).ToList();
+
+        EventBatch result = new EventBatch();
+
+        result.xj = apiKey;
+
+        result.xk = events2;
+
+        return result;
+
+    }
+
+
+
+    private AnalyticsEvent CreateEvent(IEventPayload e)
+
+    {
+
+        AnalyticsEvent analyticsEvent = new AnalyticsEvent
+
+        {
+
+            xq = e.GetEventType(),
+
+            xr = e.GetTimestamp(),
+
+            xs = e.GetProperties(),
+
+            xt = new Dictionary<string, object>
+
+            {
+
+                {
+
+                    ResourceStringCache.GetString(-1857882137),
+
+                    staticInfo.ProductId
+
+                },
+
+                {
+
+                    ResourceStringCache.GetString(-1857882347),
+
+                    staticInfo.ProductName
+
+                },
+
+                {
+
+                    ResourceStringCache.GetString(-1857882368),
+
+                    staticInfo.ProductLocale
+
+                }
+
+            },
+
+            xv = staticInfo.Platform,
+
+            xw = staticInfo.OsName,
+
+            xx = staticInfo.OsVersion,
+
+            xy = staticInfo.Language,
+
+            xo = staticInfo.UserId,
+
+            xu = staticInfo.AppVersion,
+
+            xz = ResourceStringCache.GetString(-1857882307)
+
+        };
+
+
+
+        analyticsEvent.ya = sessionId;
+
+        analyticsEvent.yb = System.Guid.NewGuid().ToString();
+
+        return analyticsEvent;
+
+    }
+
+}

@@ -1,0 +1,11 @@
+using System;
+
+internal static class ExceptionExtensions
+{
+    public static Exception GetInnermostException(this Exception ex)
+    {
+        while (ex.InnerException != null)
+            ex = ex.InnerException;
+        return ex;
+    }
+}

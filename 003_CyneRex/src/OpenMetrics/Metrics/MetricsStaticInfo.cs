@@ -1,0 +1,16 @@
+namespace OpenMetrics.Metrics;
+
+public class MetricsStaticInfo
+	: IMetricsStaticInfo
+{
+	private readonly string userId;
+
+	public MetricsStaticInfo()
+	{
+		// If the lookup fails, userId stays null. The second out value is discarded.
+		if (Global.UserAuthInfo.GetAuthInfoFromRegistry("UserId", out var email, out var _))
+			userId = email;
+	}
+
+	public string UserId => userId;
+}

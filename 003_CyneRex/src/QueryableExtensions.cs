@@ -1,0 +1,17 @@
+using System.Linq;
+
+internal static class QueryableExtensions
+
+{
+
+    public static IQueryable<T> ApplyPaging<T>(this IQueryable<T> source, PagingOptions<T> query)
+
+    {
+
+        IQueryable<T> queryable = query.GetOrderBy()?.Invoke(source).Skip((int)query.GetOffset()).Take((int)query.PageSize);
+
+        return queryable;
+
+    }
+
+}

@@ -1,0 +1,43 @@
+using System;
+
+using System.Net;
+
+using System.Net.Http;
+
+using System.Threading;
+
+using System.Threading.Tasks;
+
+internal sealed class ServerErrorHandler : DelegatingHandler
+
+{
+
+    /// <inheritdoc />
+
+    protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+
+    {
+
+        HttpResponseMessage response = await base.SendAsync(request, cancellationToken);
+
+        EnsureSuccessStatusCode(response.StatusCode);
+
+        return response;
+
+    }
+
+    private static void EnsureSuccessStatusCode(HttpStatusCode statusCode)
+
+    {
+
+        if ((int)statusCode >= 500)
+
+        {
+
+            throw new HttpRequestException(string.Format(ResourceStringCache.GetString(-1857882751), statusCode));
+
+        }
+
+    }
+
+}

@@ -1,0 +1,355 @@
+using System;
+
+using System.Collections.Generic;
+
+using System.Linq;
+
+using System.Threading;
+
+using System.Threading.Tasks;
+
+using Microsoft.Extensions.Hosting;
+
+using Microsoft.Extensions.Logging;
+
+internal sealed class SyncHostedService : IHostedService, IDisposable
+
+{
+
+    private readonly ItemSource itemSource;
+
+
+
+    private readonly RemoteApiClient apiClient;
+
+
+
+    private readonly EventBuilder eventBuilder;
+
+
+
+    private readonly ILogger<SyncHostedService> logger;
+
+
+
+    private readonly int maxFailures;
+
+
+
+    private readonly TimeSpan sendInterval;
+
+
+
+    private readonly TimeSpan retryInterval;
+
+
+
+    private readonly int dailyLimit;
+
+
+
+    private readonly DailyQuota dailyQuota;
+
+
+
+    private Timer timer;
+
+
+
+    private int failureCount;
+
+
+
+    private int sentToday;
+
+
+
+    private DateTime currentDay;
+
+
+
+    private int isRunning;
+
+
+
+    private List<string> unlimitedEventTypes;
+
+
+
+    private async Task RunCycleAsync()
+
+    {
+
+        try
+
+        {
+
+            if (itemSource.vr())
+
+            {
+
+                return;
+
+            }
+
+
+
+            IEventPayload[] array = itemSource.vu().ToArray();
+
+            if (array.Length == 0)
+
+            {
+
+                return;
+
+            }
+
+
+
+            UpdateDay();
+
+
+
+            IEnumerable<IEventPayload> enumerable = FilterByQuota(array);
+
+            if (!enumerable.Any())
+
+            {
+
+                return;
+
+            }
+
+
+
+            EventBatch batch = eventBuilder.BuildBatch(enumerable);
+
+            if (!batch.xk.Any())
+
+            {
+
+                return;
+
+            }
+
+
+
+            try
+
+            {
+
+                await apiClient.PostJsonAsync(batch, CancellationToken.None);
+
+                if (failureCount > 0)
+
+                {
+
+                    timer?.Change(sendInterval, sendInterval);
+
+                }
+
+                failureCount = 0;
+
+            }
+
+            catch (Exception ex)
+
+            {
+
+                if (failureCount == 0)
+
+                {
+
+                    timer?.Change(retryInterval, retryInterval);
+
+                }
+
+                failureCount++;
+
+                if (failureCount >= maxFailures)
+
+                {
+
+                    itemSource.vw();
+
+                    logger.LogError(ex, ResourceStringCache.GetString(-1857882333));
+
+                    await StopAsync(CancellationToken.None);
+
+                }
+
+            }
+
+        }
+
+        finally
+
+        {
+
+            Interlocked.Exchange(ref isRunning, 0);
+
+        }
+
+    }
+
+
+
+    private void UpdateDay()
+
+    {
+
+        if (currentDay != DateTime.UtcNow.Date)
+
+        {
+
+            currentDay = DateTime.UtcNow.Date;
+
+            dailyQuota.vg();
+
+            sentToday = dailyQuota.vi();
+
+        }
+
+    }
+
+
+
+    private IEnumerable<IEventPayload> FilterByQuota(IEnumerable<IEventPayload> events)
+
+    {
+
+        IEnumerable<IEventPayload> enumerable = events.Where(IsExempt);
+
+        if (sentToday >= dailyLimit)
+
+        {
+
+            return enumerable;
+
+        }
+
+
+
+        try
+
+        {
+
+            sentToday = dailyQuota.vi();
+
+            if (sentToday >= dailyLimit)
+
+            {
+
+                return enumerable;
+
+            }
+
+
+
+            IEventPayload[] array = events.Where(IsQuotaLimited).Take(dailyLimit - sentToday).ToArray();
+
+            if (array.Length > 0)
+
+            {
+
+                sentToday += array.Length;
+
+                dailyQuota.vh(sentToday);
+
+                if (sentToday >= dailyLimit)
+
+                {
+
+                    logger.LogError(ResourceStringCache.GetString(-1857882246));
+
+                }
+
+                return enumerable.Concat(array);
+
+            }
+
+        }
+
+        catch (Exception ex)
+
+        {
+
+            logger.LogError(ex.Message);
+
+        }
+
+        return enumerable;
+
+    }
+
+
+
+    public Task StartAsync(CancellationToken cancellationToken)
+
+    {
+
+        TimerCallback timerCallback = delegate
+
+        {
+
+            if (Interlocked.CompareExchange(ref isRunning, 1, 0) != 1)
+
+            {
+
+                Task task = RunCycleAsync();
+
+            }
+
+        };
+
+        timer = new Timer(timerCallback, null, TimeSpan.Zero, sendInterval);
+
+        logger.LogInformation(ResourceStringCache.GetString(-1857882995));
+
+        return Task.CompletedTask;
+
+    }
+
+
+
+    public Task StopAsync(CancellationToken cancellationToken)
+
+    {
+
+        timer?.Change(-1, 0);
+
+        return Task.CompletedTask;
+
+    }
+
+
+
+    public void Dispose()
+
+    {
+
+        timer?.Dispose();
+
+    }
+
+
+
+    private bool IsExempt(IEventPayload e)
+
+    {
+
+        return unlimitedEventTypes.Contains(e.GetEventType());
+
+    }
+
+
+
+    private bool IsQuotaLimited(IEventPayload e)
+
+    {
+
+        return !unlimitedEventTypes.Contains(e.GetEventType());
+
+    }
+
+}
