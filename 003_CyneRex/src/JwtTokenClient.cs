@@ -118,7 +118,7 @@ internal sealed class JwtTokenClient : ITokenFetcher
     }
 
     /// <inheritdoc />
-    public async Task<JwtSecurityToken> RequestScopedToken(PasswordCredentials credentials, string audience, string scope, string resource, CancellationToken cancellationToken = default(CancellationToken))
+    public async Task<JwtSecurityToken> RequestToken(PasswordCredentials credentials, string audience, string scope, string resource, CancellationToken cancellationToken = default(CancellationToken))
     {
         using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, uriProvider.GetUri(credentials))
         {

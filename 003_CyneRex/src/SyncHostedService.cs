@@ -76,6 +76,44 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
 
 
+    public SyncHostedService(ItemSource itemSource, RemoteApiClient apiClient, EventBuilder eventBuilder, ILogger<SyncHostedService> logger, Microsoft.Extensions.Options.IOptions<ScheduleOptions> options)
+
+    {
+
+        this.itemSource = itemSource;
+
+        this.apiClient = apiClient;
+
+        this.eventBuilder = eventBuilder;
+
+        this.logger = logger;
+
+        sendInterval = options.Value.Period;
+
+        retryInterval = options.Value.Delay;
+
+        maxFailures = 3;
+
+        dailyLimit = 1000;
+
+        dailyQuota = new DailyQuota(DailyQuota.DefaultPath, new UtcClock());
+
+        unlimitedEventTypes = new List<string>
+
+        {
+
+            nameof(Diagnostic.DataCollectors.MetricEvent.HardwareInfo),
+
+            nameof(Diagnostic.DataCollectors.MetricEvent.DeviceInfo),
+
+            nameof(Diagnostic.DataCollectors.MetricEvent.HealthCheck)
+
+        };
+
+    }
+
+
+
     private async Task RunCycleAsync()
 
     {

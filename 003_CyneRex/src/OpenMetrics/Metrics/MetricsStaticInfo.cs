@@ -8,7 +8,7 @@ public class MetricsStaticInfo
 	public MetricsStaticInfo()
 	{
 		// If the lookup fails, userId stays null. The second out value is discarded.
-		if (Global.UserAuthInfo.GetAuthInfoFromRegistry("UserId", out var email, out var _))
+		if (InstGlobal.UserAuthInfo.GetAuthInfoFromRegistry("UserId", out var email, out var _))
 			userId = email;
 	}
 
