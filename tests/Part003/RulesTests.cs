@@ -7,6 +7,8 @@ using FluentValidation.Results;
 using InstGlobal;
 using InstGlobal.UserAuth;
 using Microsoft.Win32;
+using CyneRex.OpenMetrics.Metrics;
+using Microsoft.Extensions.DependencyInjection;
 using OpenMetrics.Metrics;
 using Xunit;
 
@@ -91,8 +93,9 @@ public class RulesTests
     [Fact]
     public void StoredUserIsReadBackByProductAndByTheMetricsStaticInfo()
     {
+        string UserId() => new ServiceCollection().AddMetricsStaticInfo().BuildServiceProvider().GetRequiredService<IMetricsStaticInfo>().UserId;
         Registry.CurrentUser.DeleteSubKeyTree(UserAuthInfo.CommonKey, false);
-        Assert.Null(new MetricsStaticInfo().UserId);
+        Assert.Null(UserId());
         try
         {
             UserAuthInfo.StoreAuthInfoToRegistry("TestMaker", "ru", "Product", new User { Login = "a@b.c", Password = "secret", PasswordHash = "h", UserId = "42" });
@@ -101,7 +104,7 @@ public class RulesTests
             Assert.Equal("h", user.PasswordHash);
             Assert.Null(user.Password);
             Assert.Null(UserAuthInfo.GetAuthInfoFromRegistry("TestMaker", "en", "Product"));
-            Assert.Equal("42", new MetricsStaticInfo().UserId);
+            Assert.Equal("42", UserId());
         }
         finally
         {

@@ -24,7 +24,7 @@ public static class ServiceCollectionAuthExtension
 	public static IServiceCollection AddOtlpAuth(this IServiceCollection services)
 	{
 		// .Services hands back the collection so registration calls can keep chaining.
-		return services.AddTransient<OtlpAuthHandler>().AddHttpClient("otlpAuth").AddHttpMessageHandler<OtlpAuthHandler>()
+		return services.AddTransient<OtlpAuthHandler>().AddHttpClient("OtlpMetricExporter").AddHttpMessageHandler<OtlpAuthHandler>()
 			.Services;
 	}
 }
