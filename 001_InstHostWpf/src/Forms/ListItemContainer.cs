@@ -7,13 +7,6 @@ using SupportLib;
 
 namespace InstHostWpf.Forms
 {
-    public enum ItemType
-    {
-        Install,
-        Update,
-        License
-    }
-
     public class ListItemsContainer : UserControl
     {
         private Grid grid;
@@ -32,10 +25,10 @@ namespace InstHostWpf.Forms
 
             if (Type == ItemType.Install)
             {
-                Containers.InstallGrid installGrid = new InstHostWpf.Containers.InstallGrid();
+                InstallGrid installGrid = new InstallGrid();
                 installGrid.MainGrid.Margin = new System.Windows.Thickness(0);
                 this.Height = installGrid.MainGrid.Height;
-                installGrid.ProductName.Content = $"{ Product.Name } - { Product.Locale } - { Product.Version }'";
+                installGrid.ProductName.Content = $"{ Product.Name } - { Product.Locale } - { Product.Version }";
                 grid = installGrid.MainGrid;
             }
             if (Type == ItemType.Update)

@@ -92,6 +92,9 @@ namespace InstHostWpf.Forms {
             this.pages.Add(PageName.ExternalAssemblies, new ExternalAssembliesPage(this));
             this.pages.Add(PageName.SuccessPage, new SuccessPage(this));
             this.pages.Add(PageName.ErrorPage, new ErrorPage(this));
+            this.pages.Add(PageName.ProductsPage, new ProductsPage(this));
+            this.pages.Add(PageName.LicensePage, new LicensePage(this));
+            this.pages.Add(PageName.UninstallOptions, new UninstallOptions(this));
             if ((this.CurrentProduct.GetCustomParam("isInstallNeeded") != "True")) {
                 if ((this.CurrentProduct.GetCustomParam("isDemo") == "True")) {
                     this.pages.Add(PageName.RegistrationPage, new RegistrationPageDemo(this));
@@ -99,10 +102,7 @@ namespace InstHostWpf.Forms {
                     AuthorizationService.GetInstance().DemoWithLicense = true;
                 } else {
                     this.pages.Add(PageName.RegistrationPage, new RegistrationPageDemo(this));
-                    this.pages.Add(PageName.ProductsPage, new ProductsPage(this));
                     this.pages.Add(PageName.LoginPage, new LoginPage(this));
-                    this.pages.Add(PageName.LicensePage, new LicensePage(this));
-                    this.pages.Add(PageName.UninstallOptions, new UninstallOptions(this));
                 }
             }
         }

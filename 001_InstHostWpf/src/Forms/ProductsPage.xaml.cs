@@ -86,11 +86,6 @@ namespace InstHostWpf.Forms {
                 }
             }
         }
-    }
-    public enum ItemType {
-        Install = 0,
-        Update = 1,
-    }
     public class ListItemsContainer {
         public ListItemsContainer(ItemType type, ProductDescription product, string version = "1.0.0.0") {
             this.Type = type;
@@ -131,5 +126,6 @@ namespace InstHostWpf.Forms {
             get;
             private set;
         } = Brushes.White;
+    }
     }
 }

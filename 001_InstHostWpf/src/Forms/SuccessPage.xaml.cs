@@ -78,7 +78,7 @@ namespace InstHostWpf.Forms
             }
 
             // Runs whether the launch succeeded, failed, or was skipped.
-            control.ExitWithError();
+            Environment.Exit(0);
         }
 
         public void Pause()
@@ -100,6 +100,7 @@ namespace InstHostWpf.Forms
                 case ProductInstructionStatusEnum.Install:
                 case ProductInstructionStatusEnum.Unknown:
                 case ProductInstructionStatusEnum.Update:
+                case ProductInstructionStatusEnum.Reinstall:
                     isUninstallState = false;
                     FirstLineRun.Text = LangStrings.InstallationComplete;
                     SecondLineRun.Text = LangStrings.Wait3SecondsSuccess;

@@ -157,6 +157,10 @@ namespace InstHostWpf.Forms
                         licenseAgree.IsChecked = true;
                         Button1_Click(this, new RoutedEventArgs());
                     }
+                    else
+                    {
+                        SilentInstallerService.ExitWithError("The licence agreement was not accepted (/acceptlicense)", false);
+                    }
                 });
             }
         }

@@ -7,6 +7,7 @@ using System.Net.Mail;
 using System.Threading;
 using System.Threading.Tasks;
 using InstGlobal.UserAuth;
+using InstResources;
 using Microsoft.Win32;
 
 namespace InstHostWpf.Services

@@ -130,7 +130,7 @@ namespace InstHostWpf.Services
                         {
                             string regPath = $"Software\\{instruction.ProductDescription.Manufacturer}\\{instruction.ProductDescription.Locale}\\{instruction.ProductDescription.Name}\\{instruction.ProductDescription.Version}";
                             oldProductPath = RegistryActions.GetSubKeyValue(regPath, "UninstallFilePath") as string;
-                            string instInstalled = RegistryActions.GetSubKeyValue(regPath, "HostInstInstalled") as string;
+                            string instInstalled = RegistryActions.GetSubKeyValue(regPath, "Installed") as string;
 
                             if (oldProductPath != null)
                             {
@@ -206,7 +206,7 @@ namespace InstHostWpf.Services
                                 {
                                     if (SilentInstallerService.IsSilentMode && SilentInstallerService.SilentInstallationType == SilentInstallationType.UpdateByVersion)
                                     {
-                                        SilentInstallerService.ExitWithError("Программа уже установлена", false);
+                                        SilentInstallerService.ExitWithError("Программа не установлена", false);
                                     }
                                     instruction.Status = ProductInstructionStatusEnum.Install;
                                     Logger.Write($"Продукт {instruction.ProductDescription.Name} будет установлен");

@@ -30,7 +30,7 @@ namespace InstHostWpf.Services
                 bool isTrial = false;
                 if (appData.Length == 1 && appName.StartsWith("trial") && appName != "trial")
                 {
-                    string appTypeTmp = appName.Substring(10);
+                    string appTypeTmp = appName.Substring(5);
                     if (IsValidAppType(appTypeTmp))
                     {
                         appName = "trial";

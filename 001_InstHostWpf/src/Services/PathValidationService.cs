@@ -16,6 +16,10 @@ namespace InstHostWpf.Services
     internal class PathValidationService
     {
         private static PathValidationService instance;
+        /// <summary>
+        /// The folder offered first: the user's programs folder.
+        /// </summary>
+        public static string DefaultPath => System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Programs");
         public bool EmptyFolderValidation { get; set; }
         private string path;
         public string Path
@@ -63,7 +67,7 @@ namespace InstHostWpf.Services
             try
             {
                 Regex regex = new Regex(@"[\/?:*""><|]");
-                if (Path.Length < 3 || Path[1] != ':' || regex.IsMatch(Path))
+                if (Path.Length < 3 || Path[1] != ':' || regex.IsMatch(Path.Substring(2)))
                     return PathState.Incorrect;
 
                 if (Directory.Exists(Path))
