@@ -29,13 +29,14 @@ namespace InstInterface
         public static bool HasError { get; private set; }
 
         /// <summary>
-        /// How the host ends with an exit code; the installer sets it when it starts.
+        /// How the host ends with an exit code; the installer sets it when it starts. Without a
+        /// host nothing ends, and callers go on by HasError.
         /// </summary>
         public static Action<int> Exit { get; set; }
 
         /// <summary>
-        /// Logs the error and ends the installation with exit code 1: at once, or through the host's
-        /// Exit so that the caller returns first.
+        /// Logs the error, sets HasError and ends the installation with exit code 1: through the
+        /// host's Exit, or at once whatever the host when immediately is set.
         /// </summary>
         public static void ExitWithError(string message, bool immediately)
         {

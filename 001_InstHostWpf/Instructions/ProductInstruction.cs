@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using InstInterface;
@@ -46,8 +45,9 @@ namespace Instructions
                     ? (PayloadFiles().Sum(f => new FileInfo(Path.Combine(PayloadPath, f)).Length) + 1048575) / 1048576
                     : 0
             };
-            // The custom parameters come from the installer's configuration (appSettings).
-            customParams = ConfigurationManager.AppSettings.AllKeys.ToDictionary(k => k, k => ConfigurationManager.AppSettings[k]);
+            // A new user registers first (a registered one signs in from there); licence files of
+            // other installed versions are removed at sign-in.
+            customParams = new Dictionary<string, string> { ["NoLogin"] = "true", ["DeleteOldLicense"] = "true" };
         }
 
         public static string PayloadPath => Path.Combine(Path.GetDirectoryName(typeof(ProductInstruction).Assembly.Location), "payload");

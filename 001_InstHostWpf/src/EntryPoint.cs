@@ -54,9 +54,15 @@ namespace InstHostWpf
             {
                 return 0;
             }
+            // A silent installation that fails ends at once, before any page or dialog waits.
+            SilentInstallerService.Exit = Environment.Exit;
             var app = new Application();
-            SilentInstallerService.Exit = code => app.Dispatcher.BeginInvoke(new Action(() => app.Shutdown(code)));
-            return reloadLicense ? ReloadLicense() : app.Run(new InstallationWindow());
+            if (reloadLicense)
+            {
+                app.ShutdownMode = ShutdownMode.OnExplicitShutdown;
+                return ReloadLicense();
+            }
+            return app.Run(new InstallationWindow());
         }
 
         /// <summary>
