@@ -16,7 +16,7 @@ namespace InstInterface
 
         private static readonly object sync = new object();
 
-        public static string FilePath { get; set; } = Path.Combine(Path.GetTempPath(), "InstHostWpf.log");
+        public static string FilePath { get; } = Path.Combine(Path.GetTempPath(), "InstHostWpf.log");
 
         public static void Write(string message)
         {
