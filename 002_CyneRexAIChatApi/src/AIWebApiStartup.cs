@@ -30,16 +30,6 @@ namespace CyneRex.AI.Chat.Api
             }
 
             config.Routes.MapHttpRoute(
-                name: "DefaultApi",
-                routeTemplate: "api/{culture}/{controller}/{action}/{id}",
-                defaults: new
-                {
-                    culture = "ru",
-                    id = RouteParameter.Optional
-                }
-            ) ;
-
-            config.Routes.MapHttpRoute(
                 name: "AiSync",
                 routeTemplate: "api/ai/sync",
                 defaults: new { culture = "ru", controller = "AI", action = "CompleteSync" }
@@ -128,6 +118,16 @@ namespace CyneRex.AI.Chat.Api
                 routeTemplate: "api/ai/version",
                 defaults: new { culture = "ru", controller = "AI", action = "GetVersion" }
             );
+
+            config.Routes.MapHttpRoute(
+                name: "DefaultApi",
+                routeTemplate: "api/{culture}/{controller}/{action}/{id}",
+                defaults: new
+                {
+                    culture = "ru",
+                    id = RouteParameter.Optional
+                }
+            ) ;
 
             config.Routes.MapHttpRoute(
                 name: "VersionedApi",

@@ -35,6 +35,8 @@ namespace CyneRex.AI.Chat.Api.Orchestration.Runtimes
         private readonly Uri _agentCancelEndpoint;
         private readonly string[] _mcpEndpoints;
 
+        public System.Collections.Generic.IReadOnlyList<string> McpEndpoints => _mcpEndpoints;
+
         public AgentRuntime(Uri agentHostBaseUrl, params Uri[] mcpEndpoints)
         {
             if (agentHostBaseUrl == null) throw new ArgumentNullException(nameof(agentHostBaseUrl));
