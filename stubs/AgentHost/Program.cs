@@ -53,6 +53,7 @@ namespace StandIns
                     {
                         try
                         {
+                            context.Response.KeepAlive = false; // a stopped and restarted stand-in leaves no stale connection
                             await handler(context).ConfigureAwait(false);
                             context.Response.Close();
                         }
