@@ -3,7 +3,7 @@
 set -uo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
-dotnet build Program.sln -c Release -nologo -v q || exit 1
+dotnet build Program.slnx -c Release -nologo -v q || exit 1
 runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 # The tests get a home and a temp folder of their own, so Mono's registry and the user's files stay apart.
 HOME="$(mktemp -d)" TMPDIR="$(mktemp -d)" mono "$runner" tests/bin/Release/net48/Tests.dll -parallel none -noshadow -xml tests/bin/results.xml "$@"
