@@ -45,9 +45,10 @@ namespace Instructions
                     ? (PayloadFiles().Sum(f => new FileInfo(Path.Combine(PayloadPath, f)).Length) + 1048575) / 1048576
                     : 0
             };
-            // A new user registers first (a registered one signs in from there); licence files of
-            // other installed versions are removed at sign-in.
-            customParams = new Dictionary<string, string> { ["NoLogin"] = "true", ["DeleteOldLicense"] = "true" };
+            // In the wizard a new user registers first (a registered one signs in from there); a silent
+            // run signs in with /login and /password. Licence files of other installed versions are
+            // removed at sign-in.
+            customParams = new Dictionary<string, string> { ["NoLogin"] = SilentInstallerService.IsSilentMode ? "false" : "true", ["DeleteOldLicense"] = "true" };
         }
 
         public static string PayloadPath => Path.Combine(Path.GetDirectoryName(typeof(ProductInstruction).Assembly.Location), "payload");

@@ -84,6 +84,7 @@ namespace SupportLib
             if (string.IsNullOrEmpty(user.Password))
             {
                 user.Password = Guid.NewGuid().ToString("N").Substring(0, 10);
+                Directory.CreateDirectory(Path.GetDirectoryName(UserAreaFunctions.UsersFile));
                 File.AppendAllText(Path.Combine(Path.GetDirectoryName(UserAreaFunctions.UsersFile), "mail.txt"),
                     $"{user.Login}: your password is {user.Password}{Environment.NewLine}");
             }

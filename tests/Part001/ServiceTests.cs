@@ -101,6 +101,24 @@ namespace Part001
         }
 
         [Fact]
+        public void RegistrationOnANewProfileReachesTheLicenceRefusal()
+        {
+            string area = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "UserAreaStandIn");
+            if (Directory.Exists(area))
+            {
+                Directory.Delete(area, true);
+            }
+            string login = Guid.NewGuid().ToString("N") + "@example.com";
+            var service = Authorization();
+            service.Registration(new User { Login = login, Password = string.Empty });
+            Assert.NotNull(service.LoggedUser);
+            Assert.Contains(login, File.ReadAllText(Path.Combine(area, "mail.txt")));
+
+            service.GetLicense();
+            Assert.Equal(ErrCode.CannotActivateThisHardware, service.ErrorCode);
+        }
+
+        [Fact]
         public void RequirementsAreChecked()
         {
             var service = RequirementService.GetInstance();
@@ -184,6 +202,7 @@ namespace Part001
         [Fact]
         public void StartReadsTheSilentSwitches()
         {
+            Assert.Equal("true", InstructionLoader.GetInstance().product.GetCustomParam("NoLogin"));
             InstHostWpf.EntryPoint.ReadArguments(new[] { "/silent", "/acceptlicense", @"/path:C:\Programs", "/login:a@example.com", "/password:p", "/update", "/trace" });
             try
             {
@@ -191,6 +210,11 @@ namespace Part001
                 Assert.Equal(@"C:\Programs", SilentInstallerService.InputInstallPath);
                 Assert.Equal("a@example.com", SilentInstallerService.InputLogin);
                 Assert.Equal(SilentInstallationType.UpdateByVersion, SilentInstallerService.SilentInstallationType);
+
+                // The instruction is made after the switches are read: a silent run signs in on the login page.
+                Host.Restart();
+                InstructionLoader.GetInstance().LoadSoftInstructions(new Processor());
+                Assert.NotEqual("true", InstructionLoader.GetInstance().product.GetCustomParam("NoLogin"));
             }
             finally
             {
