@@ -21,7 +21,9 @@ namespace SupportLib
         [Description("The password is wrong")]
         WrongPassword,
         [Description("No licence of this product can be activated on this computer")]
-        CannotActivateThisHardware
+        CannotActivateThisHardware,
+        [Description("An unexpected error occurred")]
+        Unknown
     }
 
     public static class EnumSupport

@@ -69,7 +69,7 @@ namespace InstHostWpf.Forms
                 }
                 else
                 {
-                    control.NextPage(PageName.LoginPage);
+                    control.NextPage(product.GetCustomParam("NoLogin") == "true" ? PageName.RegistrationPage : PageName.LoginPage);
                 }
             }
             else

@@ -49,16 +49,18 @@ namespace InstHostWpf.Forms
         private bool uninstallMode;
 
         private Thread installThread;
+        private readonly ManualResetEventSlim notPaused = new ManualResetEventSlim(true);
 
         public void DoWork()
         {
             this.product = InstructionLoader.GetInstance().product;
+            RegistryKey regKey = null;
 
             try
             {
                 // Регистрируем продукт
                 var path = $@"Software\{this.product.ProductDescription.Manufacturer}\{this.product.ProductDescription.Locale}\{this.product.ProductDescription.Name}\{this.product.ProductDescription.Version}";
-                var regKey = Registry.CurrentUser.OpenSubKey(path, true);
+                regKey = Registry.CurrentUser.OpenSubKey(path, true);
 
                 if (uninstallMode)
                 {
@@ -80,14 +82,15 @@ namespace InstHostWpf.Forms
                 if (!uninstallMode && this.isSuccess)
                 {
                     if (product.Status == ProductInstructionStatusEnum.Reinstall)
+                    {
+                        regKey.Close();
                         regKey = Registry.CurrentUser.OpenSubKey(path, true);
+                    }
 
                     regKey.SetValue("Installed", true);
 
                     ProductShortcut.CreateShortcuts(product, this, product.ProductShortcuts);
                 }
-                regKey.Close();
-                regKey.Dispose();
             }
             catch (Exception ex)
             {
@@ -102,10 +105,17 @@ namespace InstHostWpf.Forms
                 }
                 SendErrorMessage(type, ex.Message, false, ex);
             }
+            finally
+            {
+                regKey?.Close();
+                regKey?.Dispose();
+            }
         }
 
         public void ReportProgress(string operationName, int progressState, bool writeToLog = true)
         {
+            // Install and rollback wait here while the exit confirmation is open.
+            this.notPaused.Wait();
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 this.ProgressBar.Value = progressState;
@@ -203,9 +213,9 @@ namespace InstHostWpf.Forms
         }
 
 
-        public void Pause() => this.installThread?.Suspend();
+        public void Pause() => this.notPaused.Reset();
 
-        public void Continue() => this.installThread?.Resume();
+        public void Continue() => this.notPaused.Set();
 
 
         public void Prepare(object param = null)

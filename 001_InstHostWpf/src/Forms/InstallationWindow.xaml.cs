@@ -47,7 +47,9 @@ namespace InstHostWpf.Forms
         {
             bool isExitConfirmed = true;
 
-            if (this.control.CurrentPageName != PageName.SuccessPage &&
+            // Without a page control (its construction failed) the window just closes.
+            if (this.control != null &&
+                this.control.CurrentPageName != PageName.SuccessPage &&
                 this.control.CurrentPageName != PageName.ErrorPage )
             {
                 var isUninstallMod = false;

@@ -21,7 +21,7 @@ namespace InstHostWpf.Forms {
                 IProductInstallInstruction product = InstructionLoader.GetInstance().product;
                 ProductInstructionStatusEnum status;
                 PageName nextPage;
-                System.Version version = new System.Version(product.ProductDescription.Version);
+                System.Version version = new System.Version(product.ProductDescription.Version.Split('_')[0]);
                 ProductDescription productDescription = SilentInstallerService.GetUpdatedProduct(
                             InstructionLoader.GetInstance().OtherProducts, 
                             version, out status, out nextPage);
@@ -86,7 +86,8 @@ namespace InstHostWpf.Forms {
                 }
             }
         }
-    public class ListItemsContainer {
+    public class ListItemsContainer : System.ComponentModel.INotifyPropertyChanged {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         public ListItemsContainer(ItemType type, ProductDescription product, string version = "1.0.0.0") {
             this.Type = type;
             this.Version = version;
@@ -117,6 +118,8 @@ namespace InstHostWpf.Forms {
                 this.Color = color;
                 this.BColor = Brushes.White;
             }
+            // The list's items are bound to Color and BColor: repaint them.
+            this.PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(null));
         }
         public SolidColorBrush Color {
             get;

@@ -236,6 +236,7 @@ namespace InstHostWpf.Services
             catch (Exception e)
             {
                 Logger.Write("Ошибка в Authorize", e);
+                ErrorCode = ErrCode.Unknown;
             }
         }
 
@@ -277,6 +278,7 @@ namespace InstHostWpf.Services
             catch (Exception e)
             {
                 Logger.Write("Ошибка при регистрации нового пользователя", e);
+                ErrorCode = ErrCode.Unknown;
             }
         }
 

@@ -181,7 +181,7 @@ namespace InstHostWpf.Services
                                             {
                                                 ProductInstructionStatusEnum updateType;
                                                 PageName skipPage;
-                                                ProductDescription updatedProduct = SilentInstallerService.GetUpdatedProduct(OtherProducts, new Version(instruction.ProductDescription.Version), out updateType, out skipPage);
+                                                ProductDescription updatedProduct = SilentInstallerService.GetUpdatedProduct(OtherProducts, new Version(instruction.ProductDescription.Version.Split('_')[0]), out updateType, out skipPage);
                                                 if (!SilentInstallerService.HasError)
                                                 {
                                                     instruction.Status = updateType;

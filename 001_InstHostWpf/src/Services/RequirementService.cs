@@ -18,7 +18,10 @@ namespace InstHostWpf.Services
 
         [DllImport("advapi32.dll", EntryPoint = "InitiateSystemShutdownEx")]
         private static extern int InitiateSystemShutdown(string lpMachineName, string lpMessage, int dwTimeout,
-                   bool bForceAppsClosed, bool bRebootAfterShutdown);
+                   bool bForceAppsClosed, bool bRebootAfterShutdown, uint dwReason);
+
+        // Planned, for an application's installation (SHTDN_REASON_FLAG_PLANNED | MAJOR_APPLICATION | MINOR_INSTALLATION).
+        private const uint ShutdownReasonInstallation = 0x80000000 | 0x00040000 | 0x00000002;
 
         public bool NoAddSoftware { get; set; }
         public List<IProductInstallInstruction> Soft { get; set; }
@@ -78,8 +81,8 @@ namespace InstHostWpf.Services
             {
                 NeedRebootToRegistry();
                 SetPriv();
-                InitiateSystemShutdown(null, null, 10, false, true);
-                System.Windows.Forms.Application.Exit();
+                InitiateSystemShutdown(null, null, 10, false, true, ShutdownReasonInstallation);
+                Environment.Exit(0);
             }
         }
 
@@ -108,6 +111,7 @@ namespace InstHostWpf.Services
                         reSwRbKey.SetValue("NeedReboot", DateTime.Now.ToBinary());
                         reSwRbKey.Close();
                     }
+                    reSwKey.Close();
                 }
             }
             catch (Exception ex)
