@@ -96,7 +96,7 @@ internal sealed class JwtTokenClient : ITokenFetcher
     /// <returns>Распарсенный JWT токен.</returns>
     private async Task<JwtSecurityToken> SendTokenRequest(HttpRequestMessage request, string clientId, string operationType, CancellationToken cancellationToken)
     {
-        HttpResponseMessage response = await httpClient.SendAsync(request, cancellationToken);
+        using HttpResponseMessage response = await httpClient.SendAsync(request, cancellationToken);
         if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
         {
             throw new ApiException(AuthErrorCode.Unauthorized, ResourceStringCache.GetString(-1857883465) + clientId + ResourceStringCache.GetString(-1857883446) + operationType + ResourceStringCache.GetString(-1857883423));

@@ -31,7 +31,7 @@ internal sealed class RemoteApiClient
 
     private async Task<string> SendRequestAsync(HttpRequestMessage m, CancellationToken ct)
     {
-        var r = await this.httpClient.SendAsync(m, ct);
+        using var r = await this.httpClient.SendAsync(m, ct);
         r.EnsureSuccessStatusCode();
 
         return await r.Content.ReadAsStringAsync();

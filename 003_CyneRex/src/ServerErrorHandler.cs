@@ -20,7 +20,23 @@ internal sealed class ServerErrorHandler : DelegatingHandler
 
         HttpResponseMessage response = await base.SendAsync(request, cancellationToken);
 
-        EnsureSuccessStatusCode(response.StatusCode);
+        try
+
+        {
+
+            EnsureSuccessStatusCode(response.StatusCode);
+
+        }
+
+        catch
+
+        {
+
+            response.Dispose();
+
+            throw;
+
+        }
 
         return response;
 
