@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Net.Http.Headers;
 using System.Web.Http;
+using System.Web.Http.Routing;
 
 namespace CyneRex.AI.Chat.Api
 {
@@ -21,11 +23,14 @@ namespace CyneRex.AI.Chat.Api
                 options.ReportApiVersions = true;
             });
 
-            foreach (var route in config.Routes)
+            // Routes are removed by name, from a copy of the collection.
+            var routes = new KeyValuePair<string, IHttpRoute>[config.Routes.Count];
+            config.Routes.CopyTo(routes, 0);
+            foreach (var route in routes)
             {
-                if (route.RouteTemplate.Contains("api/ai"))
+                if (route.Value.RouteTemplate.Contains("api/ai"))
                 {
-                    config.Routes.Remove(route.RouteTemplate);
+                    config.Routes.Remove(route.Key);
                 }
             }
 
