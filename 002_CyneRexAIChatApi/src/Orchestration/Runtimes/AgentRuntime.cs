@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -35,7 +36,7 @@ namespace CyneRex.AI.Chat.Api.Orchestration.Runtimes
         private readonly Uri _agentCancelEndpoint;
         private readonly string[] _mcpEndpoints;
 
-        public System.Collections.Generic.IReadOnlyList<string> McpEndpoints => _mcpEndpoints;
+        public IReadOnlyList<string> McpEndpoints => _mcpEndpoints;
 
         public AgentRuntime(Uri agentHostBaseUrl, params Uri[] mcpEndpoints)
         {
