@@ -116,7 +116,7 @@ namespace InstHostWpf.Forms
             }
         }
 
-        private void Licenses_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void Folders_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             for (var i = 0; i < e.AddedItems.Count; i++)
             {
