@@ -58,17 +58,17 @@ namespace InstHostWpf.Forms {
         }
         public void Prepare(object param = null) {
             this.Products.Items.Clear();
-            IProductInstallInstruction instructionLoader = InstructionLoader.GetInstance().product;
-            if (!(instructionLoader.OnlyUpdateOldVersion)) {
-                this.CreateSingleProduct(ItemType.Install, instructionLoader.ProductDescription, "Пользовательская установка");
+            IProductInstallInstruction product = InstructionLoader.GetInstance().product;
+            if (!(product.OnlyUpdateOldVersion)) {
+                this.CreateSingleProduct(ItemType.Install, product.ProductDescription, "Пользовательская установка");
             }
-            System.Collections.Generic.List<ProductDescription> product = InstructionLoader.GetInstance().OtherProducts;
-            string Version = instructionLoader.ProductDescription.Version;
-            foreach (ProductDescription p in product) {
-                this.CreateSingleProduct(ItemType.Update, p, Version);
+            System.Collections.Generic.List<ProductDescription> otherProducts = InstructionLoader.GetInstance().OtherProducts;
+            string version = product.ProductDescription.Version;
+            foreach (ProductDescription p in otherProducts) {
+                this.CreateSingleProduct(ItemType.Update, p, version);
             }
-            if ((product.Count > 0)) {
-                this.Products.SelectedIndex = (instructionLoader.OnlyUpdateOldVersion ? 0 : 1);
+            if ((otherProducts.Count > 0)) {
+                this.Products.SelectedIndex = (product.OnlyUpdateOldVersion ? 0 : 1);
             }
             this.Products.Focus();
         }
