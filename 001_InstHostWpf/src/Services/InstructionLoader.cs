@@ -75,11 +75,11 @@ namespace InstHostWpf.Services
             {
                 //Открываем содержимое внутренней dll-ки в текущую сборку, 
                 //чтобы использовать её функции, которые работают с текущей сборкой. Инструкция тут - Instructions.Loader.Init()
-                Assembly asm2 = Assembly.GetAssembly(Loader.Init());
+                Assembly instructionsAssembly = Assembly.GetAssembly(Loader.Init());
 
                 try
                 {
-                    LoadInstruction(asm2, interfaceNamespace, interfaceName, processor);
+                    LoadInstruction(instructionsAssembly, interfaceNamespace, interfaceName, processor);
                     if (product == null)
                     {
                         throw new Exception("Не была найдена подходящая инструкция для продукта.");
@@ -253,43 +253,43 @@ namespace InstHostWpf.Services
                 return 0;
             }
 
-            string v1_1 = v1;
-            string v1_2 = string.Empty;
+            string v1Number = v1;
+            string v1Suffix = string.Empty;
 
-            string v2_1 = v2;
-            string v2_2 = string.Empty;
+            string v2Number = v2;
+            string v2Suffix = string.Empty;
 
             if (v1.Contains("_"))
             {
-                v1_1 = v1.Substring(0, v1.IndexOf("_"));
-                v1_2 = v1.Substring(v1.IndexOf("_"), v1.Length - v1.IndexOf("_"));
+                v1Number = v1.Substring(0, v1.IndexOf("_"));
+                v1Suffix = v1.Substring(v1.IndexOf("_"), v1.Length - v1.IndexOf("_"));
             }
 
             if (v2.Contains("_"))
             {
-                v2_1 = v2.Substring(0, v2.IndexOf("_"));
-                v2_2 = v2.Substring(v2.IndexOf("_"), v2.Length - v2.IndexOf("_"));
+                v2Number = v2.Substring(0, v2.IndexOf("_"));
+                v2Suffix = v2.Substring(v2.IndexOf("_"), v2.Length - v2.IndexOf("_"));
             }
 
-            Version v1_1_ = new Version(v1_1);
-            Version v2_1_ = new Version(v2_1);
+            Version v1Version = new Version(v1Number);
+            Version v2Version = new Version(v2Number);
 
-            if (!v1_1_.Equals(v2_1_))
+            if (!v1Version.Equals(v2Version))
             {
-                return v1_1_.CompareTo(v2_1_);
+                return v1Version.CompareTo(v2Version);
             }
 
             //всегда сравниваем более новую с более старой
-            if (v1_2 == string.Empty && v2_2 != string.Empty)
+            if (v1Suffix == string.Empty && v2Suffix != string.Empty)
             {
                 return 1;
             }
-            else if (v1_2 != string.Empty && v2_2 == string.Empty)
+            else if (v1Suffix != string.Empty && v2Suffix == string.Empty)
             {
                 return -1;
             }
 
-            return v1_2.CompareTo(v2_2);
+            return v1Suffix.CompareTo(v2Suffix);
         }
         #endregion
     }
