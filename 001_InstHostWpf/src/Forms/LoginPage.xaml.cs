@@ -128,9 +128,9 @@ namespace InstHostWpf.Forms
                             control.NextPage(PageName.LicensePage);
                         }
                     }
-                    catch (Exception esx)
+                    catch (Exception ex)
                     {
-                        Logger.Write("Ошибка загрузки лицензий продукта", esx);
+                        Logger.Write("Ошибка загрузки лицензий продукта", ex);
                         control.ErrorPage(id, new ErrorPageInfo
                         {
                             IsRepeatable = true,

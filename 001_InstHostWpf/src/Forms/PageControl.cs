@@ -11,11 +11,11 @@ namespace InstHostWpf.Forms {
         private Dictionary<PageName, IPage> pages;
         private InstallationWindow parent;
         private Dispatcher dispatcher;
-        private Dispatcher wDispatcher;
+        private Dispatcher windowDispatcher;
         private DefaultEventQueue nextPageEventQueue;
         public PageControl(InstallationWindow parent, Dispatcher dispatcher) {
             this.parent = parent;
-            this.wDispatcher = dispatcher;
+            this.windowDispatcher = dispatcher;
             try {
                 Logger.Write("Создание всех страниц мастера установки");
                 this.pages = new Dictionary<PageName, IPage>();
@@ -43,7 +43,7 @@ namespace InstHostWpf.Forms {
             this.nextPageEventQueue.Enqueue(() => {
                     if ((page != PageName.ErrorPage)) {
                         this.SetCurrentPage(page);
-                        wDispatcher.Invoke(() => this.parent.Content = this.CurrentPage);
+                        windowDispatcher.Invoke(() => this.parent.Content = this.CurrentPage);
                         this.dispatcher.Invoke(() => {
                                 this.CurrentPage.Prepare(addParam);
                             }
@@ -63,7 +63,7 @@ namespace InstHostWpf.Forms {
                     this.SetCurrentPage(PageName.ErrorPage);
                     ErrorPage page = (this.CurrentPage as ErrorPage);
                     if ((page != null)) {
-                        this.wDispatcher.Invoke(() => this.parent.Content = page);
+                        this.windowDispatcher.Invoke(() => this.parent.Content = page);
                         page.ResetState();
                         page.SetError(info, sender);
                         if (page.IsWorkNeeded()) {
