@@ -146,7 +146,7 @@ namespace InstHostWpf.Forms
                 errorMessage.Visibility = Visibility.Hidden;
 
                 loginButton.Margin = new Thickness(180, 222, 180, 0);
-                remindLabel.Margin = new Thickness(0, 0, 0, 43 + 65); // 108
+                remindLabel.Margin = new Thickness(0, 0, 0, 108);
 
                 return;
             }
@@ -155,7 +155,7 @@ namespace InstHostWpf.Forms
             errorMessage.Visibility = Visibility.Visible;
 
             loginButton.Margin = new Thickness(180, 263, 180, 0);
-            remindLabel.Margin = new Thickness(0, 0, 0, 67); // 67
+            remindLabel.Margin = new Thickness(0, 0, 0, 67);
 
             if (message != null)
             {
