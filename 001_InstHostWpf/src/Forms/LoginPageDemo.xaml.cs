@@ -53,7 +53,7 @@ namespace InstHostWpf.Forms {
         }
         public void DoWork() {
         }
-        private async void Button1_Click(object sender, RoutedEventArgs e) {
+        private async void LoginButton_Click(object sender, RoutedEventArgs e) {
             if ((this.tries < 3)) {
                 this.tries = (this.tries + 1);
                 this.Block(true);

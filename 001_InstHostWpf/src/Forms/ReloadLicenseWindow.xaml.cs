@@ -169,7 +169,7 @@ namespace InstHostWpf.Forms
             }
         }
 
-        private async void Button1_Click(object sender, RoutedEventArgs e)
+        private async void LoginButton_Click(object sender, RoutedEventArgs e)
         {
             // After three attempts without an edit, the click does nothing. TextChanged and
             // PasswordChanged set tries back to 0.
