@@ -20,7 +20,7 @@ namespace InstHostWpf.Forms
         public WelcomePage()
         {
             InitializeComponent();
-            Button1.Content = UserAreaLocalization.Welcome_Button_Next;
+            nextButton.Content = UserAreaLocalization.Welcome_Button_Next;
             LicenseTextRun.Text = UserAreaLocalization.Welcome_TermLicense.Replace(UserAreaLocalization.Welcome_TermLicenseLink, "");
             LicenseLink.Inlines.Clear();
             LicenseLink.Inlines.Add(UserAreaLocalization.Welcome_TermLicenseLink);
@@ -46,7 +46,7 @@ namespace InstHostWpf.Forms
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void Button1_Click(object sender, RoutedEventArgs e)
+        private void NextButton_Click(object sender, RoutedEventArgs e)
         {
             var product = InstructionLoader.GetInstance().product;
 
@@ -104,14 +104,14 @@ namespace InstHostWpf.Forms
 
             if (product.Status == ProductInstructionStatusEnum.Uninstall)
             {
-                Button1.Content = UserAreaLocalization.Welcome_Button_Uninstall;
+                nextButton.Content = UserAreaLocalization.Welcome_Button_Uninstall;
                 licenseAgree.Visibility = Visibility.Hidden;
-                Button1.IsEnabled = true;
-                Button1.Margin = new Thickness(358, 163, 32, 192);
+                nextButton.IsEnabled = true;
+                nextButton.Margin = new Thickness(358, 163, 32, 192);
             }
             else
             {
-                Button1.Content = UserAreaLocalization.Welcome_Button_Next;
+                nextButton.Content = UserAreaLocalization.Welcome_Button_Next;
                 licenseAgree.Visibility = Visibility.Visible;
             }
 
@@ -155,7 +155,7 @@ namespace InstHostWpf.Forms
                     if (SilentInstallerService.AcceptLicense)
                     {
                         licenseAgree.IsChecked = true;
-                        Button1_Click(this, new RoutedEventArgs());
+                        NextButton_Click(this, new RoutedEventArgs());
                     }
                     else
                     {
@@ -186,7 +186,7 @@ namespace InstHostWpf.Forms
         /// </summary>
         private void LicenseAgree_OnChecked(object sender, RoutedEventArgs e)
         {
-            Button1.IsEnabled = licenseAgree.IsChecked ?? false;
+            nextButton.IsEnabled = licenseAgree.IsChecked ?? false;
         }
     }
 }
