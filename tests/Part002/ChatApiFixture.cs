@@ -12,7 +12,7 @@ using Xunit;
 
 /// <summary>
 /// The service's real Startup self-hosted on loopback, with the AgentHost stand-in on the
-/// address the service calls and the vendor images stand-in on the one tests/App.config names.
+/// address the service calls and the vendor images stand-in on the one the service's App.config names.
 /// A copy of a built-in module in the custom modules folder stands for a custom module.
 /// The service is started as the README starts it, in a process of its own, on its ServiceUrl: Web API
 /// scans the loaded assemblies for controllers, and under Mono (no WPF) that scan would fail on the
