@@ -48,7 +48,7 @@ internal class ApiCredentials
 
     public override int GetHashCode()
     {
-        return j.fs(new object[3] { clientId, clientSecret, scope });
+        return HashCombiner.Combine(new object[3] { clientId, clientSecret, scope });
     }
 }
 

@@ -86,7 +86,7 @@ internal sealed class CompositeKey : ApiCredentials
 
     {
 
-        return j.fs(new object[3]
+        return HashCombiner.Combine(new object[3]
 
         {
 

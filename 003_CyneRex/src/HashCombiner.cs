@@ -1,9 +1,9 @@
 /// <summary>
 /// Hash combining for value types built from several parts. Null parts count as zero.
 /// </summary>
-internal static class j
+internal static class HashCombiner
 {
-    public static int fs(object[] parts)
+    public static int Combine(object[] parts)
     {
         unchecked
         {
