@@ -10,11 +10,11 @@ internal static class AmbientContext
 
 {
 
-    private static readonly AsyncLocal<ad> current = new AsyncLocal<ad>();
+    private static readonly AsyncLocal<AmbientContextValue> current = new AsyncLocal<AmbientContextValue>();
 
 
 
-    public static ad GetCurrent()
+    public static AmbientContextValue GetCurrent()
 
     {
 
@@ -24,7 +24,7 @@ internal static class AmbientContext
 
 
 
-    public static void SetCurrent(ad context)
+    public static void SetCurrent(AmbientContextValue context)
 
     {
 
