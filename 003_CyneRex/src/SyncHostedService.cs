@@ -122,7 +122,7 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
         {
 
-            if (itemSource.vr())
+            if (itemSource.IsEmpty())
 
             {
 
@@ -132,7 +132,7 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
 
 
-            IEventPayload[] array = itemSource.vu().ToArray();
+            IEventPayload[] array = itemSource.TakeAll().ToArray();
 
             if (array.Length == 0)
 
@@ -208,7 +208,7 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
                 {
 
-                    itemSource.vw();
+                    itemSource.Close();
 
                     logger.LogError(ex, ResourceStringCache.GetString(-1857882333));
 

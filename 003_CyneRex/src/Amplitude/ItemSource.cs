@@ -2,7 +2,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 /// <summary>
-/// The queue of events waiting for the next sync. Once closed (vw), it drops what it holds and
+/// The queue of events waiting for the next sync. Once closed by Close, it drops what it holds and
 /// what comes after.
 /// </summary>
 internal sealed class ItemSource
@@ -20,13 +20,13 @@ internal sealed class ItemSource
     }
 
     /// <summary>True when nothing waits.</summary>
-    public bool vr()
+    public bool IsEmpty()
     {
         return queue.IsEmpty;
     }
 
     /// <summary>Takes every waiting event out of the queue.</summary>
-    public IEnumerable<IEventPayload> vu()
+    public IEnumerable<IEventPayload> TakeAll()
     {
         List<IEventPayload> items = new List<IEventPayload>();
         while (queue.TryDequeue(out IEventPayload item))
@@ -37,9 +37,9 @@ internal sealed class ItemSource
     }
 
     /// <summary>Drops every waiting event and refuses new ones.</summary>
-    public void vw()
+    public void Close()
     {
         closed = true;
-        vu();
+        TakeAll();
     }
 }
