@@ -242,9 +242,9 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
             currentDay = DateTime.UtcNow.Date;
 
-            dailyQuota.vg();
+            dailyQuota.StartDay();
 
-            sentToday = dailyQuota.vi();
+            sentToday = dailyQuota.GetCount();
 
         }
 
@@ -272,7 +272,7 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
         {
 
-            sentToday = dailyQuota.vi();
+            sentToday = dailyQuota.GetCount();
 
             if (sentToday >= dailyLimit)
 
@@ -292,7 +292,7 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
                 sentToday += array.Length;
 
-                dailyQuota.vh(sentToday);
+                dailyQuota.SetCount(sentToday);
 
                 if (sentToday >= dailyLimit)
 

@@ -105,14 +105,14 @@ public class JobTests : IDisposable
     [Fact]
     public async Task QuotaHoldsBackLimitedEventsPastTheDailyLimitButNotExemptOnes()
     {
-        new DailyQuota(DailyQuota.DefaultPath, new UtcClock()).vh(999);
+        new DailyQuota(DailyQuota.DefaultPath, new UtcClock()).SetCount(999);
         IAmplitudeProducer producer = await StartAmplitude();
         Send(producer, "OpenTool", "OpenProject", "HealthCheck");
         await Until(() => standIns.Amplitude.Events.Length == 2);
         await Task.Delay(1500);
 
         Assert.Equal(new[] { "HealthCheck", "OpenTool" }, standIns.Amplitude.Events.Select(e => (string)e["event_type"]).OrderBy(t => t));
-        Assert.Equal(1000, new DailyQuota(DailyQuota.DefaultPath, new UtcClock()).vi());
+        Assert.Equal(1000, new DailyQuota(DailyQuota.DefaultPath, new UtcClock()).GetCount());
     }
 
     [Fact]

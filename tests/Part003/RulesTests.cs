@@ -76,12 +76,12 @@ public class RulesTests
         var clock = new FixedClock { Now = new DateTimeOffset(2026, 1, 1, 23, 0, 0, TimeSpan.Zero) };
         try
         {
-            new DailyQuota(path, clock).vh(7);
-            Assert.Equal(7, new DailyQuota(path, clock).vi());
+            new DailyQuota(path, clock).SetCount(7);
+            Assert.Equal(7, new DailyQuota(path, clock).GetCount());
             clock.Now = clock.Now.AddHours(2);
             var quota = new DailyQuota(path, clock);
-            Assert.Equal(0, quota.vi());
-            quota.vg();
+            Assert.Equal(0, quota.GetCount());
+            quota.StartDay();
             Assert.StartsWith("2026-01-02 0", File.ReadAllText(path));
         }
         finally

@@ -21,23 +21,23 @@ internal sealed class DailyQuota
     }
 
     /// <summary>Starts a new day: a count stored for another day is reset to zero.</summary>
-    public void vg()
+    public void StartDay()
     {
         if (Read(out string day) != 0 && day != Today())
         {
-            vh(0);
+            SetCount(0);
         }
     }
 
     /// <summary>Stores today's count.</summary>
-    public void vh(int count)
+    public void SetCount(int count)
     {
         Directory.CreateDirectory(Path.GetDirectoryName(path));
         File.WriteAllText(path, Today() + " " + count.ToString(CultureInfo.InvariantCulture));
     }
 
     /// <summary>Today's count; zero when the stored count is of another day.</summary>
-    public int vi()
+    public int GetCount()
     {
         int count = Read(out string day);
         return day == Today() ? count : 0;
