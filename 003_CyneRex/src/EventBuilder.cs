@@ -28,7 +28,7 @@ internal sealed class EventBuilder
 
         this.staticInfo = staticInfo;
 
-        apiKey = options.Value.hl();
+        apiKey = options.Value.GetApiKey();
 
         System.DateTimeOffset now = System.DateTimeOffset.UtcNow;
 

@@ -11,7 +11,7 @@ internal sealed class SyncOptions
     }
 
     /// <summary>The API key set by UseApiKey.</summary>
-    public string hl()
+    public string GetApiKey()
     {
         return apiKey;
     }
