@@ -46,9 +46,9 @@ internal sealed class EventBuilder
 
         EventBatch result = new EventBatch();
 
-        result.xj = apiKey;
+        result.ApiKey = apiKey;
 
-        result.xk = events2;
+        result.Events = events2;
 
         return result;
 
@@ -64,13 +64,13 @@ internal sealed class EventBuilder
 
         {
 
-            xq = e.GetEventType(),
+            EventType = e.GetEventType(),
 
-            xr = e.GetTimestamp(),
+            Time = e.GetTimestamp(),
 
-            xs = e.GetProperties(),
+            EventProperties = e.GetProperties(),
 
-            xt = new Dictionary<string, object>
+            UserProperties = new Dictionary<string, object>
 
             {
 
@@ -100,27 +100,27 @@ internal sealed class EventBuilder
 
             },
 
-            xv = staticInfo.Platform,
+            Platform = staticInfo.Platform,
 
-            xw = staticInfo.OsName,
+            OsName = staticInfo.OsName,
 
-            xx = staticInfo.OsVersion,
+            OsVersion = staticInfo.OsVersion,
 
-            xy = staticInfo.Language,
+            Language = staticInfo.Language,
 
-            xo = staticInfo.UserId,
+            UserId = staticInfo.UserId,
 
-            xu = staticInfo.AppVersion,
+            AppVersion = staticInfo.AppVersion,
 
-            xz = ResourceStringCache.GetString(-1857882307)
+            Ip = ResourceStringCache.GetString(-1857882307)
 
         };
 
 
 
-        analyticsEvent.ya = sessionId;
+        analyticsEvent.SessionId = sessionId;
 
-        analyticsEvent.yb = System.Guid.NewGuid().ToString();
+        analyticsEvent.InsertId = System.Guid.NewGuid().ToString();
 
         return analyticsEvent;
 

@@ -162,7 +162,7 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
             EventBatch batch = eventBuilder.BuildBatch(enumerable);
 
-            if (!batch.xk.Any())
+            if (!batch.Events.Any())
 
             {
 

@@ -7,10 +7,10 @@ using Newtonsoft.Json;
 internal sealed class EventBatch
 {
     [JsonProperty("api_key")]
-    public string xj { get; set; }
+    public string ApiKey { get; set; }
 
     [JsonProperty("events")]
-    public List<AnalyticsEvent> xk { get; set; }
+    public List<AnalyticsEvent> Events { get; set; }
 }
 
 /// <summary>
@@ -19,44 +19,44 @@ internal sealed class EventBatch
 internal sealed class AnalyticsEvent
 {
     [JsonProperty("user_id")]
-    public string xo { get; set; }
+    public string UserId { get; set; }
 
     [JsonProperty("device_id")]
-    public string xp { get; set; }
+    public string DeviceId { get; set; }
 
     [JsonProperty("event_type")]
-    public string xq { get; set; }
+    public string EventType { get; set; }
 
     [JsonProperty("time")]
-    public long xr { get; set; }
+    public long Time { get; set; }
 
     [JsonProperty("event_properties")]
-    public IReadOnlyDictionary<string, object> xs { get; set; }
+    public IReadOnlyDictionary<string, object> EventProperties { get; set; }
 
     [JsonProperty("user_properties")]
-    public Dictionary<string, object> xt { get; set; }
+    public Dictionary<string, object> UserProperties { get; set; }
 
     [JsonProperty("app_version")]
-    public string xu { get; set; }
+    public string AppVersion { get; set; }
 
     [JsonProperty("platform")]
-    public string xv { get; set; }
+    public string Platform { get; set; }
 
     [JsonProperty("os_name")]
-    public string xw { get; set; }
+    public string OsName { get; set; }
 
     [JsonProperty("os_version")]
-    public string xx { get; set; }
+    public string OsVersion { get; set; }
 
     [JsonProperty("language")]
-    public string xy { get; set; }
+    public string Language { get; set; }
 
     [JsonProperty("ip")]
-    public string xz { get; set; }
+    public string Ip { get; set; }
 
     [JsonProperty("session_id")]
-    public long ya { get; set; }
+    public long SessionId { get; set; }
 
     [JsonProperty("insert_id")]
-    public string yb { get; set; }
+    public string InsertId { get; set; }
 }
