@@ -6,49 +6,49 @@ internal sealed class CompositeKey : ApiCredentials
 
 {
 
-    private string firstPart;
+    private string login;
 
 
 
-    private string secondPart;
+    private string passwordHash;
 
 
 
-    public string GetFirstPart()
+    public string GetLogin()
 
     {
 
-        return firstPart;
+        return login;
 
     }
 
 
 
-    public void SetFirstPart(string value)
+    public void SetLogin(string value)
 
     {
 
-        firstPart = value;
+        login = value;
 
     }
 
 
 
-    public string GetSecondPart()
+    public string GetPasswordHash()
 
     {
 
-        return secondPart;
+        return passwordHash;
 
     }
 
 
 
-    public void SetSecondPart(string value)
+    public void SetPasswordHash(string value)
 
     {
 
-        secondPart = value;
+        passwordHash = value;
 
     }
 
@@ -76,7 +76,7 @@ internal sealed class CompositeKey : ApiCredentials
 
         }
 
-        return base.Equals(other) && GetFirstPart() == other.GetFirstPart() && GetSecondPart() == other.GetSecondPart();
+        return base.Equals(other) && GetLogin() == other.GetLogin() && GetPasswordHash() == other.GetPasswordHash();
 
     }
 
@@ -92,9 +92,9 @@ internal sealed class CompositeKey : ApiCredentials
 
             base.GetHashCode(),
 
-            GetFirstPart(),
+            GetLogin(),
 
-            GetSecondPart()
+            GetPasswordHash()
 
         });
 

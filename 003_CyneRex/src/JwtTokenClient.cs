@@ -32,8 +32,8 @@ internal sealed class JwtTokenClient : ITokenFetcher
             request.Content = new FormUrlEncodedContent(new KeyValuePair<string, string>[4]
             {
                 new KeyValuePair<string, string>(ResourceStringCache.GetString(-1857883212), ResourceStringCache.GetString(-1857883227)),
-                new KeyValuePair<string, string>(ResourceStringCache.GetString(-1857883180), credentials.GetFirstPart()),
-                new KeyValuePair<string, string>(ResourceStringCache.GetString(-1857883227), credentials.GetSecondPart()),
+                new KeyValuePair<string, string>(ResourceStringCache.GetString(-1857883180), credentials.GetLogin()),
+                new KeyValuePair<string, string>(ResourceStringCache.GetString(-1857883227), credentials.GetPasswordHash()),
                 new KeyValuePair<string, string>(ResourceStringCache.GetString(-1857883173), credentials.GetScope())
             });
             return await SendTokenRequest(request, credentials.GetClientId(), ResourceStringCache.GetString(-1857883227), cancellationToken);

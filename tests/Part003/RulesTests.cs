@@ -52,8 +52,8 @@ public class RulesTests
             key.SetClientId("c");
             key.SetClientSecret(secret);
             key.SetScope("s");
-            key.SetFirstPart(login);
-            key.SetSecondPart(null);
+            key.SetLogin(login);
+            key.SetPasswordHash(null);
             return key;
         }
         Assert.Equal(Key("x", "u"), Key("x", "u"));

@@ -57,8 +57,8 @@ internal sealed class TokenGenerator : ITokenGenerator
         key.SetClientId(ClientId);
         key.SetClientSecret(ClientSecret);
         key.SetScope(Scope);
-        key.SetFirstPart(options.LoginOverride ?? Stored("Login"));
-        key.SetSecondPart(options.PasswordHashOverride ?? Stored("PasswordHash"));
+        key.SetLogin(options.LoginOverride ?? Stored("Login"));
+        key.SetPasswordHash(options.PasswordHashOverride ?? Stored("PasswordHash"));
         return key;
     }
 
