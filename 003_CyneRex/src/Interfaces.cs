@@ -38,7 +38,7 @@ internal interface ITokenFetcher
 
 	Task<JwtSecurityToken> RequestToken(PasswordCredentials credentials, CancellationToken cancellationToken);
 
-	Task<JwtSecurityToken> RequestToken(PasswordCredentials credentials, string first, string second, string third, CancellationToken cancellationToken);
+	Task<JwtSecurityToken> RequestToken(PasswordCredentials credentials, string audience, string scope, string resource, CancellationToken cancellationToken);
 }
 
 internal interface IUriProvider
