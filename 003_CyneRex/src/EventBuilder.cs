@@ -42,13 +42,13 @@ internal sealed class EventBuilder
 
     {
 
-        List<AnalyticsEvent> events2 = events.Select((IEventPayload e) => CreateEvent(e)).ToList();
+        List<AnalyticsEvent> analyticsEvents = events.Select((IEventPayload e) => CreateEvent(e)).ToList();
 
         EventBatch result = new EventBatch();
 
         result.ApiKey = apiKey;
 
-        result.Events = events2;
+        result.Events = analyticsEvents;
 
         return result;
 

@@ -17,11 +17,11 @@ internal static class ExceptionMapper
             case ValidationException validationException:
                 return (ErrorType.Validation,
                     new[] { new ErrorDetail { Code = AuthErrorCode.Info, Message = validationException.Message } }
-                        .Concat(validationException.Errors.Select(o => new ErrorDetail
+                        .Concat(validationException.Errors.Select(failure => new ErrorDetail
                         {
                             Code = AuthErrorCode.Info,
-                            Message = o.ErrorMessage,
-                            Details = new FailureInfo<string, string, Severity>(o.ErrorCode, o.PropertyName, o.Severity)
+                            Message = failure.ErrorMessage,
+                            Details = new FailureInfo<string, string, Severity>(failure.ErrorCode, failure.PropertyName, failure.Severity)
                         }))
                         .ToArray()
                 );

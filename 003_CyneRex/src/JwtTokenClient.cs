@@ -131,7 +131,7 @@ internal sealed class JwtTokenClient : ITokenFetcher
                 new KeyValuePair<string, string>(ResourceStringCache.GetString(-1857883274), scope),
                 new KeyValuePair<string, string>(ResourceStringCache.GetString(-1857883291), resource),
                 new KeyValuePair<string, string>(ResourceStringCache.GetString(-1857884003), ResourceStringCache.GetString(-1857883984))
-            }.Where((KeyValuePair<string, string> token) => token.Value != null))
+            }.Where((KeyValuePair<string, string> field) => field.Value != null))
         })
         {
             return await SendTokenRequest(request, credentials.GetClientId(), ResourceStringCache.GetString(-1857883168), cancellationToken);

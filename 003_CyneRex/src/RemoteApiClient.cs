@@ -14,12 +14,12 @@ internal sealed class RemoteApiClient
         this.httpClient = httpClient;
     }
 
-    public async Task<string> PostJsonAsync(EventBatch r, CancellationToken ct)
+    public async Task<string> PostJsonAsync(EventBatch batch, CancellationToken ct)
     {
         using var message = new HttpRequestMessage();
         message.Method = HttpMethod.Post;
 
-        var content = JsonConvert.SerializeObject(r, Formatting.Indented, new JsonSerializerSettings
+        var content = JsonConvert.SerializeObject(batch, Formatting.Indented, new JsonSerializerSettings
         {
             NullValueHandling = NullValueHandling.Ignore
         });
@@ -29,11 +29,11 @@ internal sealed class RemoteApiClient
         return await this.SendRequestAsync(message, ct);
     }
 
-    private async Task<string> SendRequestAsync(HttpRequestMessage m, CancellationToken ct)
+    private async Task<string> SendRequestAsync(HttpRequestMessage message, CancellationToken ct)
     {
-        using var r = await this.httpClient.SendAsync(m, ct);
-        r.EnsureSuccessStatusCode();
+        using var response = await this.httpClient.SendAsync(message, ct);
+        response.EnsureSuccessStatusCode();
 
-        return await r.Content.ReadAsStringAsync();
+        return await response.Content.ReadAsStringAsync();
     }
 }

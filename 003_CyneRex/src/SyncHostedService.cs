@@ -132,9 +132,9 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
 
 
-            IEventPayload[] array = itemSource.TakeAll().ToArray();
+            IEventPayload[] events = itemSource.TakeAll().ToArray();
 
-            if (array.Length == 0)
+            if (events.Length == 0)
 
             {
 
@@ -148,9 +148,9 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
 
 
-            IEnumerable<IEventPayload> enumerable = FilterByQuota(array);
+            IEnumerable<IEventPayload> toSend = FilterByQuota(events);
 
-            if (!enumerable.Any())
+            if (!toSend.Any())
 
             {
 
@@ -160,7 +160,7 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
 
 
-            EventBatch batch = eventBuilder.BuildBatch(enumerable);
+            EventBatch batch = eventBuilder.BuildBatch(toSend);
 
             if (!batch.Events.Any())
 
@@ -256,13 +256,13 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
     {
 
-        IEnumerable<IEventPayload> enumerable = events.Where(IsExempt);
+        IEnumerable<IEventPayload> exempt = events.Where(IsExempt);
 
         if (sentToday >= dailyLimit)
 
         {
 
-            return enumerable;
+            return exempt;
 
         }
 
@@ -278,19 +278,19 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
             {
 
-                return enumerable;
+                return exempt;
 
             }
 
 
 
-            IEventPayload[] array = events.Where(IsQuotaLimited).Take(dailyLimit - sentToday).ToArray();
+            IEventPayload[] limited = events.Where(IsQuotaLimited).Take(dailyLimit - sentToday).ToArray();
 
-            if (array.Length > 0)
+            if (limited.Length > 0)
 
             {
 
-                sentToday += array.Length;
+                sentToday += limited.Length;
 
                 dailyQuota.SetCount(sentToday);
 
@@ -302,7 +302,7 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
                 }
 
-                return enumerable.Concat(array);
+                return exempt.Concat(limited);
 
             }
 
@@ -316,7 +316,7 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
         }
 
-        return enumerable;
+        return exempt;
 
     }
 

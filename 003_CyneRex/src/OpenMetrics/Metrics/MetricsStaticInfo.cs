@@ -8,8 +8,8 @@ public class MetricsStaticInfo
 	public MetricsStaticInfo()
 	{
 		// If the lookup fails, userId stays null. The second out value is discarded.
-		if (InstGlobal.UserAuthInfo.GetAuthInfoFromRegistry("UserId", out var email, out var _))
-			userId = email;
+		if (InstGlobal.UserAuthInfo.GetAuthInfoFromRegistry("UserId", out var id, out var _))
+			userId = id;
 	}
 
 	public string UserId => userId;
