@@ -10,9 +10,7 @@ internal static class ClaimsExtensions
 
     {
 
-        Claim claim = user.FindFirst(ResourceStringCache.GetString(-1857882180));
-
-        return claim;
+        return user.FindFirst(ResourceStringCache.GetString(-1857882180));
 
     }
 

@@ -30,9 +30,7 @@ internal sealed class EventBuilder
 
         apiKey = options.Value.GetApiKey();
 
-        System.DateTimeOffset now = System.DateTimeOffset.UtcNow;
-
-        sessionId = now.ToUnixTimeMilliseconds();
+        sessionId = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 
     }
 

@@ -10,9 +10,7 @@ internal static class JsonHelper
 
     {
 
-        string value2 = JsonConvert.SerializeObject(value);
-
-        return value2;
+        return JsonConvert.SerializeObject(value);
 
     }
 

@@ -76,8 +76,7 @@ internal sealed class JwtTokenClient : ITokenFetcher
     /// <returns>Сообщение для отправки.</returns>
     private HttpRequestMessage CreateRequest(ApiCredentials auth)
     {
-        HttpMethod method = HttpMethod.Post;
-        return new HttpRequestMessage(method, uriProvider.GetUri(auth))
+        return new HttpRequestMessage(HttpMethod.Post, uriProvider.GetUri(auth))
         {
             Headers = 
             {

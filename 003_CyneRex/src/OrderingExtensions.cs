@@ -14,9 +14,7 @@ internal static class OrderingExtensions
 
     {
 
-        IOrderedEnumerable<TSource> result = (direction != SortDirection.Ascending) ? source.OrderByDescending(keySelector) : source.OrderBy(keySelector);
-
-        return result;
+        return (direction != SortDirection.Ascending) ? source.OrderByDescending(keySelector) : source.OrderBy(keySelector);
 
     }
 

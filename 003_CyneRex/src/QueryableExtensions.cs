@@ -8,9 +8,7 @@ internal static class QueryableExtensions
 
     {
 
-        IQueryable<T> queryable = query.GetOrderBy()?.Invoke(source).Skip((int)query.GetOffset()).Take((int)query.PageSize);
-
-        return queryable;
+        return query.GetOrderBy()?.Invoke(source).Skip((int)query.GetOffset()).Take(query.PageSize);
 
     }
 

@@ -334,7 +334,7 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
             {
 
-                Task task = RunCycleAsync();
+                _ = RunCycleAsync();
 
             }
 
