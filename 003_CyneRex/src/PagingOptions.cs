@@ -24,7 +24,7 @@ internal sealed class PagingOptions<T>
 
 
 
-    [Range(1, 65535)]
+    [Range(1, ushort.MaxValue)]
 
     public ushort PageSize
 

@@ -46,7 +46,7 @@ internal sealed class ServerErrorHandler : DelegatingHandler
 
     {
 
-        if ((int)statusCode >= 500)
+        if (statusCode >= HttpStatusCode.InternalServerError)
 
         {
 

@@ -354,7 +354,7 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
     {
 
-        timer?.Change(-1, 0);
+        timer?.Change(Timeout.Infinite, 0);
 
         return Task.CompletedTask;
 
