@@ -32,8 +32,8 @@ internal sealed class JwtTokenClient : ITokenFetcher
             request.Content = new FormUrlEncodedContent(new KeyValuePair<string, string>[4]
             {
                 new KeyValuePair<string, string>(ResourceStringCache.GetString(-1857883212), ResourceStringCache.GetString(-1857883227)),
-                new KeyValuePair<string, string>(ResourceStringCache.GetString(-1857883180), credentials.GetFirstPart()),
-                new KeyValuePair<string, string>(ResourceStringCache.GetString(-1857883227), credentials.GetSecondPart()),
+                new KeyValuePair<string, string>(ResourceStringCache.GetString(-1857883180), credentials.GetLogin()),
+                new KeyValuePair<string, string>(ResourceStringCache.GetString(-1857883227), credentials.GetPasswordHash()),
                 new KeyValuePair<string, string>(ResourceStringCache.GetString(-1857883173), credentials.GetScope())
             });
             return await SendTokenRequest(request, credentials.GetClientId(), ResourceStringCache.GetString(-1857883227), cancellationToken);
@@ -76,8 +76,7 @@ internal sealed class JwtTokenClient : ITokenFetcher
     /// <returns>Сообщение для отправки.</returns>
     private HttpRequestMessage CreateRequest(ApiCredentials auth)
     {
-        HttpMethod method = HttpMethod.Post;
-        return new HttpRequestMessage(method, uriProvider.GetUri(auth))
+        return new HttpRequestMessage(HttpMethod.Post, uriProvider.GetUri(auth))
         {
             Headers = 
             {
@@ -131,7 +130,7 @@ internal sealed class JwtTokenClient : ITokenFetcher
                 new KeyValuePair<string, string>(ResourceStringCache.GetString(-1857883274), scope),
                 new KeyValuePair<string, string>(ResourceStringCache.GetString(-1857883291), resource),
                 new KeyValuePair<string, string>(ResourceStringCache.GetString(-1857884003), ResourceStringCache.GetString(-1857883984))
-            }.Where((KeyValuePair<string, string> token) => token.Value != null))
+            }.Where((KeyValuePair<string, string> field) => field.Value != null))
         })
         {
             return await SendTokenRequest(request, credentials.GetClientId(), ResourceStringCache.GetString(-1857883168), cancellationToken);

@@ -122,7 +122,7 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
         {
 
-            if (itemSource.vr())
+            if (itemSource.IsEmpty())
 
             {
 
@@ -132,9 +132,9 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
 
 
-            IEventPayload[] array = itemSource.vu().ToArray();
+            IEventPayload[] events = itemSource.TakeAll().ToArray();
 
-            if (array.Length == 0)
+            if (events.Length == 0)
 
             {
 
@@ -148,9 +148,9 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
 
 
-            IEnumerable<IEventPayload> enumerable = FilterByQuota(array);
+            IEnumerable<IEventPayload> toSend = FilterByQuota(events);
 
-            if (!enumerable.Any())
+            if (!toSend.Any())
 
             {
 
@@ -160,9 +160,9 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
 
 
-            EventBatch batch = eventBuilder.BuildBatch(enumerable);
+            EventBatch batch = eventBuilder.BuildBatch(toSend);
 
-            if (!batch.xk.Any())
+            if (!batch.Events.Any())
 
             {
 
@@ -208,7 +208,7 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
                 {
 
-                    itemSource.vw();
+                    itemSource.Close();
 
                     logger.LogError(ex, ResourceStringCache.GetString(-1857882333));
 
@@ -242,9 +242,9 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
             currentDay = DateTime.UtcNow.Date;
 
-            dailyQuota.vg();
+            dailyQuota.StartDay();
 
-            sentToday = dailyQuota.vi();
+            sentToday = dailyQuota.GetCount();
 
         }
 
@@ -256,13 +256,13 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
     {
 
-        IEnumerable<IEventPayload> enumerable = events.Where(IsExempt);
+        IEnumerable<IEventPayload> exempt = events.Where(IsExempt);
 
         if (sentToday >= dailyLimit)
 
         {
 
-            return enumerable;
+            return exempt;
 
         }
 
@@ -272,27 +272,27 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
         {
 
-            sentToday = dailyQuota.vi();
+            sentToday = dailyQuota.GetCount();
 
             if (sentToday >= dailyLimit)
 
             {
 
-                return enumerable;
+                return exempt;
 
             }
 
 
 
-            IEventPayload[] array = events.Where(IsQuotaLimited).Take(dailyLimit - sentToday).ToArray();
+            IEventPayload[] limited = events.Where(IsQuotaLimited).Take(dailyLimit - sentToday).ToArray();
 
-            if (array.Length > 0)
+            if (limited.Length > 0)
 
             {
 
-                sentToday += array.Length;
+                sentToday += limited.Length;
 
-                dailyQuota.vh(sentToday);
+                dailyQuota.SetCount(sentToday);
 
                 if (sentToday >= dailyLimit)
 
@@ -302,7 +302,7 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
                 }
 
-                return enumerable.Concat(array);
+                return exempt.Concat(limited);
 
             }
 
@@ -316,7 +316,7 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
         }
 
-        return enumerable;
+        return exempt;
 
     }
 
@@ -334,7 +334,7 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
             {
 
-                Task task = RunCycleAsync();
+                _ = RunCycleAsync();
 
             }
 
@@ -354,7 +354,7 @@ internal sealed class SyncHostedService : IHostedService, IDisposable
 
     {
 
-        timer?.Change(-1, 0);
+        timer?.Change(Timeout.Infinite, 0);
 
         return Task.CompletedTask;
 
